@@ -180,10 +180,11 @@ namespace InBandiDRACAccess
                                     {
                                         // A matching port leaves the line unchanged but records it
                                         // in targetport, so the srcip_range check can detect a
-                                        // repeat request. targetport holds the untrimmed text.
+                                        // repeat request. targetport holds the trimmed text, as
+                                        // compared here.
                                         if (textSplit[1].Trim().Equals(port.ToString()))
                                         {
-                                            targetport = textSplit[1];
+                                            targetport = textSplit[1].Trim();
                                         }
 
                                         else

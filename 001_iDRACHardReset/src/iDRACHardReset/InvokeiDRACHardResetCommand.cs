@@ -31,9 +31,13 @@ namespace iDRACHardReset
         protected override void ProcessRecord()
         {
             string yes_no = "N"; 
-            // The prompt is skipped only when ShouldProcess approves and Force is set; every other
-            // combination asks interactively, so -WhatIf together with -Force still prompts.
-            if (!ShouldProcess("iDRAC") || Force == false)
+            // ShouldProcess says no under -WhatIf or a -Confirm answered No, and nothing is reset;
+            // otherwise the prompt runs whenever Force is absent.
+            if (!ShouldProcess("iDRAC"))
+            {
+                return;
+            }
+            if (Force == false)
             {
                Console.WriteLine("\nThis will reset the iDRAC. Do you want to proceed with this operation? (Y/N): ");
                yes_no = Console.ReadLine();
