@@ -53,7 +53,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SamePortAgainIsRefusedAndNothingIsWritten()
+        public void SamePortIsRefusedOnlyWhileEnabled()
         {
             const string settings = "enabled = True\nlisten_port = 8443\nsrcip_range = 169.254.0.2/24\n";
             File.WriteAllText(Ini, settings);
@@ -63,6 +63,14 @@ namespace Tests
             Assert.Contains("Port is already in use. Please try with a different port#.", output);
             Assert.Equal(settings, File.ReadAllText(Ini));
             Assert.Equal("", File.ReadAllText(Event));
+
+            File.WriteAllText(Ini, settings.Replace("True", "False"));
+
+            output = Run("-Status True -Port 8443");
+
+            Assert.DoesNotContain("Port is already in use.", output);
+            Assert.Equal("enabled =True\nlisten_port = 8443\nsrcip_range = 169.254.0.2/24\n", File.ReadAllText(Ini));
+            Assert.NotEqual("", File.ReadAllText(Event));
         }
 
         [Fact]

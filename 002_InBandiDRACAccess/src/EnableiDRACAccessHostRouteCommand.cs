@@ -111,6 +111,7 @@ namespace InBandiDRACAccess
             // parameters were given.
             string[] sStringArr = File.ReadAllLines(mFullPath);
             string targetport = "NIL";
+            string targetenabled = "NIL";
             if (status.Equals("NONE"))
             {
                 Console.WriteLine("Please specify the parameters.\n");
@@ -144,6 +145,9 @@ namespace InBandiDRACAccess
                                 textSplit = line.Split('=');
                                 if (textSplit.Length > 1)
                                 {
+                                    // The value as the file had it, so that only a request that
+                                    // repeats an enabled setting counts as a duplicate below.
+                                    targetenabled = textSplit[1].Trim();
                                     if (textSplit[1].Trim().Length == 0)
                                     {
                                         sTemp = sTemp + textSplit[0] + "=" + status + "\n";
@@ -200,9 +204,10 @@ namespace InBandiDRACAccess
                                 }
 
                             }
-                            // This check depends on listen_port appearing earlier in the file;
-                            // otherwise targetport is still "NIL" and the duplicate check cannot
-                            // fire.
+                            // This check depends on enabled and listen_port appearing earlier in the
+                            // file; otherwise targetenabled or targetport is still "NIL" and the
+                            // duplicate check cannot fire. A disabled feature is enabled again
+                            // with its configured port.
                             if (line.Contains("srcip_range"))
                             {
                                 textSplit = line.Split('=');
@@ -217,7 +222,7 @@ namespace InBandiDRACAccess
                                     {
                                         if (textSplit[1].Trim().Equals(iprange) || iprange.Equals("INIT"))
                                         {
-                                            if (targetport.Equals(port.ToString()))
+                                            if (targetport.Equals(port.ToString()) && targetenabled.ToLower().Equals("true"))
                                             {
                                                 Console.WriteLine("Port is already in use. Please try with a different port#.\n");
                                                 return;
@@ -244,11 +249,13 @@ namespace InBandiDRACAccess
                         ProcessStartInfo startInfo = new ProcessStartInfo();
                         startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                         startInfo.FileName = "cmd.exe";
-                        // cmd.exe runs "net start" hidden, and the process is not waited on. The
-                        // success message below is printed whatever that command's outcome is.
+                        // cmd.exe runs "net start" hidden, and the process is not waited on; only its
+                        // handle is released. The success message below is printed whatever that
+                        // command's outcome is.
                         startInfo.Arguments = "/C net start \"IP Helper\"";
                         stopProcess.StartInfo = startInfo;
                         stopProcess.Start();
+                        stopProcess.Close();
                         Console.WriteLine("iDRAC access via Host OS feature configuration has been updated successfully.\n");
                         Console.WriteLine("Please verify and enable the firewall rule \"OS2iDRAC\" for this feature to work.\n");
                     }

@@ -40,14 +40,14 @@ namespace iDRACHardReset
             if (Force == false)
             {
                Console.WriteLine("\nThis will reset the iDRAC. Do you want to proceed with this operation? (Y/N): ");
-               yes_no = Console.ReadLine();
+               yes_no = Console.ReadLine() ?? "N";
 
                // Repeats until the reply is exactly Y, y, N or n; any other text, including an
-               // empty line or "yes", asks again.
+               // empty line or "yes", asks again. Closed input counts as N.
                while ( !string.Equals(yes_no, "Y") && !string.Equals(yes_no, "y") && !string.Equals(yes_no, "n") && !string.Equals(yes_no, "N") ) 
                {
                      Console.WriteLine("\nPlease enter a valid option (Y/N): ");
-                     yes_no = Console.ReadLine();
+                     yes_no = Console.ReadLine() ?? "N";
                }
 
                if ( string.Equals(yes_no, "n") || string.Equals(yes_no, "N") )
@@ -77,6 +77,7 @@ namespace iDRACHardReset
             // ReadToEnd blocks until the child closes its output, so the scan sees the full
             // result; splitting on '\n' leaves a trailing '\r' that Trim later removes.
             string [] result_array = obj.StandardOutput.ReadToEnd().Split('\n');
+            obj.Close();
             foreach (string str in result_array)
             {
                 if (str.Contains("ReturnValue"))
