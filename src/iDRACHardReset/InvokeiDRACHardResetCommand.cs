@@ -60,24 +60,23 @@ namespace iDRACHardReset
             // branches below, so only blank lines are printed.
             short return_value = -1;
 
-            Process obj = new Process();
-            ProcessStartInfo objStartInfo = new ProcessStartInfo();
-            objStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            objStartInfo.FileName = "powershell.exe";
-            objStartInfo.RedirectStandardOutput = true;
-            objStartInfo.UseShellExecute = false;
-            objStartInfo.RedirectStandardOutput = true;
+            Process process = new Process();
+            ProcessStartInfo startInfo = new ProcessStartInfo();
+            startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            startInfo.FileName = "powershell.exe";
+            startInfo.RedirectStandardOutput = true;
+            startInfo.UseShellExecute = false;
             // The pipeline passes the WMI service instance to Invoke-WmiMethod, whose printed
             // result holds a "ReturnValue : n" line that the parsing below reads.
-            objStartInfo.Arguments = @"/C Get-WmiObject -namespace root\cimv2\dcim -class DCIM_iSMService | "+
-                                     @"Invoke-WmiMethod -name iDRACHardReset";
-            obj.StartInfo = objStartInfo;
-            obj.Start();
+            startInfo.Arguments = @"/C Get-WmiObject -namespace root\cimv2\dcim -class DCIM_iSMService | "+
+                                  @"Invoke-WmiMethod -name iDRACHardReset";
+            process.StartInfo = startInfo;
+            process.Start();
             
             // ReadToEnd blocks until the child closes its output, so the scan sees the full
             // result; splitting on '\n' leaves a trailing '\r' that Trim later removes.
-            string [] result_array = obj.StandardOutput.ReadToEnd().Split('\n');
-            obj.Close();
+            string [] result_array = process.StandardOutput.ReadToEnd().Split('\n');
+            process.Close();
             foreach (string str in result_array)
             {
                 if (str.Contains("ReturnValue"))
@@ -96,33 +95,33 @@ namespace iDRACHardReset
                 }
             } 
 
-            string sucess_str = "";
+            string result_message = "";
 
             // Codes 0 through 4 each select one message; 0 means the reset ran, and it names the
             // current Windows user and the local time.
             if (return_value == 0) 
             { 
-                sucess_str = "The iDRAC Hard Reset operation is performed by system OS user " + WindowsIdentity.GetCurrent().Name + " from the operating system (OS) on " 
-                           + DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy") + ".";
+                result_message = "The iDRAC Hard Reset operation is performed by system OS user " + WindowsIdentity.GetCurrent().Name + " from the operating system (OS) on " 
+                               + DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy") + ".";
             } 
             else if (return_value == 1) 
             { 
-                sucess_str = "Unable to complete the iDRAC Hard Reset operation because BIOS on the server does not support this feature.";
+                result_message = "Unable to complete the iDRAC Hard Reset operation because BIOS on the server does not support this feature.";
             } 
             else if (return_value == 2) 
             { 
-                sucess_str = "Unable to complete iDRAC Hard Reset operation because this feature is supported only on 13th Generation PowerEdge servers or later.";
+                result_message = "Unable to complete iDRAC Hard Reset operation because this feature is supported only on 13th Generation PowerEdge servers or later.";
             } 
             else if (return_value == 3) 
             { 
-                sucess_str = "An unprivileged user " + WindowsIdentity.GetCurrent().Name + " tried to perform an iDRAC Hard Reset operation from the operating system (OS).";
+                result_message = "An unprivileged user " + WindowsIdentity.GetCurrent().Name + " tried to perform an iDRAC Hard Reset operation from the operating system (OS).";
             } 
             else if (return_value == 4) 
             { 
-                sucess_str = "Unable to perform the iDRAC Hard Reset operation either because of an unsupported CPLD firmware version or the iDRAC Hard reset feature is currently disabled on iDRAC.";
+                result_message = "Unable to perform the iDRAC Hard Reset operation either because of an unsupported CPLD firmware version or the iDRAC Hard reset feature is currently disabled on iDRAC.";
             } 
 
-            Console.WriteLine("\n"+sucess_str+"\n");
+            Console.WriteLine("\n"+result_message+"\n");
             // Keeps the console open for five seconds so the result can be read.
             Thread.Sleep(5000);
         }
