@@ -105,7 +105,7 @@ namespace InBandiDRACAccess
             string filename = "dcos2idrac.ini";
             mFolderPath = "C:\\Program Files\\Fabrikam\\SysMgt\\iSM\\ini";
             mFullPath = mFolderPath + "\\" + filename;
-            string sTemp = "";
+            string newText = "";
             string[] textSplit;
             // This read runs before Status is checked, so a missing file throws even when no
             // parameters were given.
@@ -150,7 +150,7 @@ namespace InBandiDRACAccess
                                     targetenabled = textSplit[1].Trim();
                                     if (textSplit[1].Trim().Length == 0)
                                     {
-                                        sTemp = sTemp + textSplit[0] + "=" + status + "\n";
+                                        newText = newText + textSplit[0] + "=" + status + "\n";
                                         continue;
                                     }
                                     else
@@ -162,7 +162,7 @@ namespace InBandiDRACAccess
                                         // it stands.
                                         if (!textSplit[1].Trim().Equals(port.ToString())) //Current Port Does not Match Requested Host Port Routing Port
                                         {
-                                            sTemp = sTemp + textSplit[0] + "=" + status + "\n";
+                                            newText = newText + textSplit[0] + "=" + status + "\n";
                                             continue;
                                         }
                                     }
@@ -177,7 +177,7 @@ namespace InBandiDRACAccess
                                 {
                                     if (textSplit[1].Trim().Length == 0)
                                     {
-                                        sTemp = sTemp + textSplit[0] + "=" + port + "\n";
+                                        newText = newText + textSplit[0] + "=" + port + "\n";
                                         continue;
                                     }
                                     else
@@ -193,9 +193,9 @@ namespace InBandiDRACAccess
 
                                         else
                                         {
-                                            sTemp = sTemp + textSplit[0] + "=" + port + "\n";
+                                            newText = newText + textSplit[0] + "=" + port + "\n";
                                             // The old value is recorded even when it is replaced.
-                                            // The check at 172 can then match only if the old port
+                                            // The duplicate check below can then match only if the old port
                                             // already equalled the requested one.
                                             targetport = textSplit[1];
                                             continue;
@@ -215,7 +215,7 @@ namespace InBandiDRACAccess
                                 {
                                     if (textSplit[1].Trim().Length == 0 && !iprange.Equals("INIT"))
                                     {
-                                        sTemp = sTemp + textSplit[0] + "=" + iprange + "\n";
+                                        newText = newText + textSplit[0] + "=" + iprange + "\n";
                                         continue;
                                     }
                                     else
@@ -230,7 +230,7 @@ namespace InBandiDRACAccess
                                         }
                                         if (!iprange.Equals("INIT"))
                                         {
-                                            sTemp = sTemp + textSplit[0] + "=" + iprange + "\n";
+                                            newText = newText + textSplit[0] + "=" + iprange + "\n";
                                             continue;
                                         }
                                     }
@@ -238,14 +238,14 @@ namespace InBandiDRACAccess
                             }
                             // Every kept line is rejoined with "\n", so the rewritten file uses LF
                             // endings and ends with a trailing newline.
-                            sTemp += line;
-                            sTemp += "\n";
+                            newText += line;
+                            newText += "\n";
 
                         }
                         // The whole file is replaced by the rebuilt text; lines left unchanged
                         // above are copied back as they were.
-                        File.WriteAllText(mFullPath, sTemp);
-                        Process stopProcess = new Process();
+                        File.WriteAllText(mFullPath, newText);
+                        Process netStartProcess = new Process();
                         ProcessStartInfo startInfo = new ProcessStartInfo();
                         startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                         startInfo.FileName = "cmd.exe";
@@ -253,9 +253,9 @@ namespace InBandiDRACAccess
                         // handle is released. The success message below is printed whatever that
                         // command's outcome is.
                         startInfo.Arguments = "/C net start \"IP Helper\"";
-                        stopProcess.StartInfo = startInfo;
-                        stopProcess.Start();
-                        stopProcess.Close();
+                        netStartProcess.StartInfo = startInfo;
+                        netStartProcess.Start();
+                        netStartProcess.Close();
                         Console.WriteLine("iDRAC access via Host OS feature configuration has been updated successfully.\n");
                         Console.WriteLine("Please verify and enable the firewall rule \"OS2iDRAC\" for this feature to work.\n");
                     }
@@ -274,14 +274,14 @@ namespace InBandiDRACAccess
                             {
                                 if (textSplit[1].Trim().Length == 0)
                                 {
-                                    sTemp = sTemp + textSplit[0] + "=" + status + "\n";
+                                    newText = newText + textSplit[0] + "=" + status + "\n";
                                     continue;
                                 }
                                 else
                                 {
                                     if (!textSplit[1].Trim().Equals(port.ToString())) //Current Port Does not Match Requested Host Port Routing Port
                                     {
-                                        sTemp = sTemp + textSplit[0] + "=" + status + "\n";
+                                        newText = newText + textSplit[0] + "=" + status + "\n";
                                         continue;
                                     }
 
@@ -290,10 +290,10 @@ namespace InBandiDRACAccess
 
                         }
 
-                        sTemp += line;
-                        sTemp += "\n";
+                        newText += line;
+                        newText += "\n";
                     }
-                    File.WriteAllText(mFullPath, sTemp);
+                    File.WriteAllText(mFullPath, newText);
                     Console.WriteLine("The feature iDRAC access via Host OS is disabled.\n");
                 }
                 // The event is signalled only after the file has been written, so whatever waits
